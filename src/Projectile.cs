@@ -75,7 +75,9 @@ public class Projectile : MonoBehaviour
     }
     private void OnCollision(RaycastHit hit)
     {
-
+        Player player = hit.collider.GetComponentInParent<Player>();
+        if (player != null)
+            player.Health -= damage;
     }
     public static void Launch(Projectile prototype, Vector3 position, Vector3 direction, float speed, float spread, float lifetime, LayerMask layerMask, float damage)
     {

@@ -67,6 +67,15 @@ public class JobTests
     }
 
     [Fact]
+    public void EachHitTakesTheWeaponsDamageUntilTheTargetIsDeadAndNoLongerFlies()
+    {
+        var healths = Enumerable.Range(0, 300).Select(frame => { Run(1, KeyCode.Mouse0); return scene.Target.Health; }).ToList();
+        Assert.Equal(new[] { 100f, 75, 50, 25, 0 }, healths.Distinct());
+        Run(30, KeyCode.W);
+        Assert.True(scene.Ship.Thrust > 0 && scene.Target.Thrust == 0);
+    }
+
+    [Fact]
     public void EscapePausesAndEscapeAgainResumes()
     {
         Run(1, KeyCode.Escape);
