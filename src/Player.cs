@@ -117,17 +117,17 @@ public class Player : MonoBehaviour
         // Example: at 1080 high, 178 px above centre gives about 0.5.
         float yInput = (Input.mousePosition.y - Screen.height * 0.5f) / (Screen.height * 0.33f);
         float xInput = (Input.mousePosition.x - Screen.width * 0.5f) / (Screen.width * 0.33f);
-        float jInput = Convert.ToInt32(Input.GetKey(KeyCode.A)) - Convert.ToInt32(Input.GetKey(KeyCode.D));
+        float rollInput = Convert.ToInt32(Input.GetKey(KeyCode.A)) - Convert.ToInt32(Input.GetKey(KeyCode.D));
         // Raising the offset to the power 1.5 (sqrt(|v|)*v) keeps the sign, softens small
         // movements near the centre, and the clamp caps the result at ±1.
-        Vector3 eularInput =
-            transform.forward * jInput +
+        Vector3 eulerInput =
+            transform.forward * rollInput +
             transform.right * -Mathf.Clamp(Mathf.Sqrt(Mathf.Abs(yInput)) * yInput, -1, 1) +
             transform.up * Mathf.Clamp(Mathf.Sqrt(Mathf.Abs(xInput)) * xInput, -1, 1);
 
         // Velocities are blended toward the target rather than set, so a lerp factor times
         // deltaTime of 1 or more snaps straight to it.
-        rb.angularVelocity = Vector3.Lerp(rb.angularVelocity, eularInput * maxAngularVelocity, angularVelocityLerpK * Time.deltaTime);
+        rb.angularVelocity = Vector3.Lerp(rb.angularVelocity, eulerInput * maxAngularVelocity, angularVelocityLerpK * Time.deltaTime);
     }
 
     #endregion
