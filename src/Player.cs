@@ -106,7 +106,7 @@ public class Player : MonoBehaviour
 
         // Thrust ramps at one unit per second while W or S is held, so going from zero to full
         // takes one second; the clamp keeps it within 0..1 so it can scale maxVelocity.
-        thrust += input * 1 * Time.deltaTime;
+        thrust += input * Time.deltaTime;
         thrust = Mathf.Clamp(thrust, 0, 1);
 
         rb.velocity = Vector3.Lerp(rb.velocity, transform.forward * (thrust * maxVelocity), velocityLerpK * Time.deltaTime);

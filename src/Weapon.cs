@@ -59,7 +59,7 @@ public class Weapon : MonoBehaviour
 
         // Aiming at the look point minus the muzzle's local offset lines the barrel, not the
         // pivot, up with the target.
-        Vector3 offset = Vector3.zero - muzzle.transform.localPosition;
+        Vector3 offset = Vector3.zero - muzzle.localPosition;
         pivot.LookAt(player.LookPosition + offset, transform.up);
         // The pivot keeps only yaw and the gun only pitch, so the two joints split the aim between
         // them.
